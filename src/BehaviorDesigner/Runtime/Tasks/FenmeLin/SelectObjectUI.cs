@@ -1,0 +1,40 @@
+using UnityEngine;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+
+namespace BehaviorDesigner.Runtime.Tasks.FenmeLin
+{
+	[TaskDescription("Select object to be highlighted in UI (as if user clicked item)")]
+    [TaskCategory("FenmeLin.UI")]
+	public class SelectObjectUI : Action
+	{
+		public SharedGameObject selectObject;
+
+		private UiManager _ui;
+		private bool _selected;
+
+		public override void OnStart()
+		{
+			// Replaces the shared value with the resolved default object, so a null selection
+			// falls back to the task's own GameObject.
+			selectObject = GetDefaultGameObject(selectObject.Value); 
+			_ui = GameObject.FindObjectOfType<UiManager>();
+			if (_ui != null)
+			{                
+				_selected = _ui.SelectObject(selectObject.Value);
+			}
+		}
+
+		public override TaskStatus OnUpdate()
+		{
+            // Failure also results when no UiManager exists, because _selected then keeps its last
+            // value.
+            return _selected ? TaskStatus.Success : TaskStatus.Failure;
+		}
+
+		public override void OnReset()
+		{
+			selectObject = null;
+		}
+	}
+}

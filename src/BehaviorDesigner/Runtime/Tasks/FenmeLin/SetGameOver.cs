@@ -1,0 +1,29 @@
+using UnityEngine;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+
+namespace BehaviorDesigner.Runtime.Tasks.FenmeLin
+{
+	[TaskCategory("FenmeLin")]
+	[TaskDescription("Set Game Over")]
+    public class SetGameOver : Action
+    {
+        public override void OnStart()
+        {
+			// With no GameManager nothing happens and the update reports Failure.
+			if (GameManager.instance != null)
+			{
+				GameManager.instance.GameOver();
+			}
+        }
+	
+		public  override TaskStatus OnUpdate()
+		{
+			return GameManager.instance != null ? TaskStatus.Success : TaskStatus.Failure;
+		}
+
+        public override void OnReset()
+        {
+        }
+    }
+}
