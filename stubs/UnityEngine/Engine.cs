@@ -47,6 +47,8 @@ namespace UnityEngine {
 			Input.Reset();
 			PlayerPrefs.DeleteAll();
 			Application.Reset();
+			RenderSettings.ambientLight = new Color(0.212f, 0.227f, 0.259f);
+			RenderSettings.ambientIntensity = 1;
 		}
 
 		public static void Frame() {

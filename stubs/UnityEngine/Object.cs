@@ -118,14 +118,17 @@ namespace UnityEngine {
 		public T[] GetComponents<T>() { return components.Where(c => c is T && c).Cast<T>().ToArray(); }
 		public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>().FirstOrDefault(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
-			var list = new List<T>();
-			Collect(_transform, includeInactive, list);
+			return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
+		}
+		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) {
+			var list = new List<Component>();
+			Collect(_transform, type, includeInactive, list);
 			return list.ToArray();
 		}
-		static void Collect<T>(Transform t, bool includeInactive, List<T> list) {
+		static void Collect(Transform t, Type type, bool includeInactive, List<Component> list) {
 			if (!includeInactive && !t.gameObject.activeInHierarchy) return;
-			list.AddRange(t.gameObject.GetComponents<T>());
-			foreach (Transform child in t) Collect(child, includeInactive, list);
+			list.AddRange(t.gameObject.components.Where(c => type.IsInstanceOfType(c) && c));
+			foreach (Transform child in t) Collect(child, type, includeInactive, list);
 		}
 		public T GetComponentInParent<T>() {
 			for (Transform t = _transform; t != null; t = t.parent) {

@@ -95,5 +95,6 @@ namespace UnityEngine {
 		public void Translate(Vector3 move, Space space = Space.Self) {
 			position += space == Space.Self ? TransformDirection(move) : move;
 		}
+		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 	}
 }
