@@ -1093,7 +1093,7 @@ public class CharacterControl : MonoBehaviour {
 		StartCoroutine(_AimWeapon_END());
 	}
 	
-	/** Called by behavior to finish aiming, should not be used outside of CharacterControl class! */
+	/** Called when the aim animation has started, to finish aiming; not for use outside of CharacterControl! */
 	void _BeginAimIK() {
 		if (!IsAimingWeapon(false)) {
 			StartCoroutine(_AimWeapon_EXECUTE());
@@ -1119,6 +1119,7 @@ public class CharacterControl : MonoBehaviour {
 		animator.SetBool("aim", true);
 		
 		yield return new WaitForEndOfFrame();
+		_BeginAimIK();
 	}
 
 	IEnumerator _AimWeapon_END() {
@@ -1548,6 +1549,7 @@ public class CharacterControl : MonoBehaviour {
 			// after holstering.
 			animator.SetBool("weapon", false);
 			animator.SetBool("pistol", false);
+			animator.SetBool("rifle", false);
 			animator.SetBool("aim", false);
 			animator.SetBool("shoot", false);
 			animator.SetBool("reload", false);

@@ -139,7 +139,7 @@ public class Economy : MonoBehaviour {
     }
 
     public static Boolean CanSpendCash(int cash) {
-        return cash >= _cash;
+        return cash <= _cash;
     }
     #endregion
 
@@ -160,7 +160,7 @@ public class Economy : MonoBehaviour {
     }
 
     public static Boolean CanSpendDiamonds(int dmd) {
-        return dmd >= _diamonds;
+        return dmd <= _diamonds;
     }
     #endregion
 
@@ -228,7 +228,7 @@ public class Economy : MonoBehaviour {
     }
 
     public static Boolean CanTakeLives(int lives = 1) {
-        return lives >= _lives;
+        return lives <= _lives;
     }
     #endregion
 
@@ -376,6 +376,8 @@ public class Economy : MonoBehaviour {
 
     #region AUX
     protected static void FireOnLevelUp() {
+        UiLevelUp ui = FindObjectOfType<UiLevelUp>();
+        if (ui) ui.ShowLevelUpUI();
     }
 
     protected static void FireOnLiveRegen() {

@@ -162,6 +162,41 @@ public class InputManager : MonoBehaviour {
 	}
 
 	void FillInteractionsUI(ObjectInteraction[] ois, Vector3 pos) {
+		StartCoroutine(_FillInteractionsUI(ois, pos));
+	}
+
+	/// <summary>
+	/// Checks every interaction allowed in the UI for the current player, waits for the checks,
+	/// then adds a cancel for each busy one and a button for each available one, in priority
+	/// order, and a closing cancel button.
+	/// </summary>
+	IEnumerator _FillInteractionsUI(ObjectInteraction[] ois, Vector3 pos) {
+		GameObject source = _gm.currentPlayer ? _gm.currentPlayer.gameObject : null;
+		int pending = 0;
+		foreach (ObjectInteraction oi in ois) {
+			if (oi.allowedInUI && !oi.IsBusy()) {
+				pending++;
+				oi.Check(source, pos, (o, state) => pending--);
+			}
+		}
+		while (pending > 0) yield return new WaitForEndOfFrame();
+
+		System.Array.Sort(ois, (a, b) => a.priority.CompareTo(b.priority));
+		bool added = false;
+		foreach (ObjectInteraction oi in ois) {
+			if (!oi.allowedInUI) continue;
+			if (oi.IsBusy()) {
+				iui.AddInteractionCancel(oi);
+				added = true;
+			} else if (oi.GetAvailability() == ObjectInteraction.AvailabilityState.Available || oi.GetAvailability() == ObjectInteraction.AvailabilityState.AvailableDisabled) {
+				iui.AddInteractionItem(oi, source, pos);
+				added = true;
+			}
+		}
+		if (added) iui.AddCancelUI();
+
+		_selected = ois[0].gameObject;
+		_selected.SendMessage("_OnSelectUI", SendMessageOptions.DontRequireReceiver);
 	}
 
 	private void EnableTakeDownSelector(bool enabled) {
@@ -172,7 +207,7 @@ public class InputManager : MonoBehaviour {
 	
 	private void _ClearSelection() {
 		if(_selected) {
-			_selected.SendMessage("OnDeselectUI", SendMessageOptions.DontRequireReceiver);
+			_selected.SendMessage("_OnDeselectUI", SendMessageOptions.DontRequireReceiver);
 			_selected = null;
 		}
 	}

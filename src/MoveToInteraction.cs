@@ -11,6 +11,7 @@ public class MoveToInteraction : ObjectInteraction {
 
 	protected override IEnumerator OnInteract(GameObject source, Vector3 hitPos) {
 		base.OnInteract (source, hitPos);
+		abort = false;
         
 		if (moveToMarker != null) {
 			hitPos = moveToMarker.transform.position;
@@ -36,9 +37,6 @@ public class MoveToInteraction : ObjectInteraction {
 		yield return new WaitForEndOfFrame();
 	}
 
-	/// <summary>
-	/// abort is never reset here, so after one stop the interaction aborts at once on later runs.
-	/// </summary>
 	protected override void OnStop() {
 		abort = true;
 	}

@@ -15,7 +15,7 @@ public class TakeDownInteraction : ObjectInteraction {
 			cc.TakeDown(GetTarget().GetComponent<CharacterControl>());
 			// Keeps OnInteract running until the take-down ends, so the after behavior waits for
 			// it.
-			while(cc.IsTakingDown(false))
+			while(cc.IsTakingDown(true))
 			{
 				yield return new WaitForEndOfFrame();
 			}

@@ -246,6 +246,7 @@ public class UiLevelCompleteManager : MonoBehaviour {
 
 	public void RetryMission(){
 		GameProgress.RestartMission ();
+		FindObjectOfType<UiLoading> ().LoadLevel (StorageUtil.GetValue ("gp.root-level", string.Empty));
 	}
 	
 	

@@ -16,6 +16,7 @@ public class UseWeaponInteraction : ObjectInteraction {
 	/// </summary>
 	protected override IEnumerator OnInteract(GameObject source, Vector3 hitPos)
 	{
+		abort = false;
 		CharacterControl tg = GetTarget().GetComponent<CharacterControl>();
 		CharacterControl cc = source.GetComponent<CharacterControl>();
 		if(cc!=null)
