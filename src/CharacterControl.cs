@@ -2704,6 +2704,8 @@ public class CharacterControl : MonoBehaviour {
 	}
 
 	private void PlayDieSound() {
+		// A sounds component may be added after Awake (the take-down adds one to its victim).
+		if (_csnd == null) _csnd = GetComponent<CharacterSounds>();
 		if (_csnd != null)
 			_csnd.PlayDieSound();
 	}

@@ -22,7 +22,7 @@ namespace BehaviorDesigner.Runtime.Tasks.FenmeLin
 			if (cc != null)
 			{
 				if (waitForCompletion.Value) moveComplete = false;
-			    cc.SetStance(stanceToCrouch.Value ? CharacterControl.CharacterStance.crouched : CharacterControl.CharacterStance.normal);
+			    cc.SetStance(stanceToCrouch.Value ? CharacterControl.CharacterStance.Crouch : CharacterControl.CharacterStance.Normal);
 			}
 			else Debug.LogError("FenmeLin.SetStance error: character not found!");
 		}
