@@ -45,7 +45,6 @@ namespace UnityEngine {
 		public void SetColor(string name, Color value) { properties[name] = value; }
 		public Color GetColor(string name) { return properties.TryGetValue(name, out object v) && v is Color c ? c : Color.white; }
 		public void SetFloat(string name, float value) { properties[name] = value; }
-		public float GetFloat(string name) { return properties.TryGetValue(name, out object v) && v is float f ? f : 0; }
 	}
 
 	public class Renderer : Component {
