@@ -32,11 +32,12 @@ public class GunWeapon : WeaponBase {
 		CharacterControl shooter = CharacterUtil.GetCharacterRoot(gameObject);
 		Transform self = shooter ? shooter.transform : transform;
 
-		// The nearest hit within reach, passing through triggers and the shooter's own parts.
+		// The nearest hit within reach, passing through the shooter's own parts and through triggers
+		// other than characters' (zones).
 		GameObject hitObject = null;
 		float nearest = RaycastMaxLength;
 		foreach (RaycastHit hit in Physics.RaycastAll(new Ray(from, aim - from), RaycastMaxLength)) {
-			if (hit.distance <= nearest && !hit.collider.isTrigger && !hit.transform.IsChildOf(self)) {
+			if (hit.distance <= nearest && (!hit.collider.isTrigger || CharacterUtil.GetCharacterRoot(hit.collider.gameObject)) && !hit.transform.IsChildOf(self)) {
 				nearest = hit.distance;
 				hitObject = hit.collider.gameObject;
 			}

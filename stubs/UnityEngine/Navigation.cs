@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's navigation agent (Unity 5: NavMeshAgent in UnityEngine). There
-// is no navmesh: SetDestination gives the agent a straight path, and each frame it moves its
-// transform toward the destination (raised by baseOffset) at speed, turning about the vertical
+// is no navmesh: the ground is flat at the agent's height, SetDestination gives the agent a
+// straight path to the point above or below the target on it, and each frame it moves its
+// transform toward that destination at speed, turning about the vertical
 // toward the motion at angularSpeed degrees per second, with Time.deltaTime (so not while time is
 // stopped). On arrival (within stoppingDistance) the path ends: hasPath turns false. Stop halts
 // the agent on its path until a new SetDestination; disabling the agent drops its path.
@@ -35,7 +36,7 @@ namespace UnityEngine {
 
 		public bool SetDestination(Vector3 target) {
 			if (!Usable("SetDestination")) return false;
-			_destination = target;
+			_destination = new Vector3(target.x, Position.y, target.z);
 			_hasPath = true;
 			stopped = false;
 			return true;
