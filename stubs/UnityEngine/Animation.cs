@@ -90,12 +90,6 @@ namespace UnityEngine {
 		public AnimatorController() { }
 		public AnimatorController(string name) { this.name = name; }
 
-		/// <summary>Adds a layer; returns its index.</summary>
-		public int AddLayer(string name) {
-			layers.Add(name);
-			Changed();
-			return layers.Count - 1;
-		}
 		/// <summary>Declares a parameter; its default can be set on the returned object.</summary>
 		public AnimatorControllerParameter AddParameter(string name, AnimatorControllerParameterType type) {
 			var p = new AnimatorControllerParameter { name = name, type = type };

@@ -23,7 +23,6 @@ namespace UnityEngine {
 		public bool hasPath { get { return _hasPath; } }
 		/// <summary>Paths are straight lines, ready at once.</summary>
 		public bool pathPending { get { return false; } }
-		public float remainingDistance { get { return _hasPath ? Vector3.Distance(Position, _destination) : 0; } }
 
 		// The agent's point on the ground, below the transform by baseOffset.
 		Vector3 Position { get { return transform.position - Vector3.up * baseOffset; } }
