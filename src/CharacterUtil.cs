@@ -6,11 +6,7 @@ using UnityEngine;
 public static class CharacterUtil {
 	/** The CharacterControl on the object or its nearest parent, or null */
 	public static CharacterControl GetCharacterRoot(GameObject go) {
-		for (Transform t = go.transform; t != null; t = t.parent) {
-			CharacterControl cc = t.GetComponent<CharacterControl>();
-			if (cc != null) return cc;
-		}
-		return null;
+		return go.GetComponentInParent<CharacterControl>();
 	}
 
 	/** The object is a character or a part of one */

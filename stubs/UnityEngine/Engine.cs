@@ -103,7 +103,8 @@ namespace UnityEngine {
 		/// <summary>Input from now on: whether the pointer is over a UI element.</summary>
 		public static void PointerOverUI(bool over) { Input.overUI = over; }
 
-		static IEnumerable<T> Live<T>() {
+		// The live components of type T on active objects.
+		internal static IEnumerable<T> Live<T>() {
 			foreach (GameObject go in objects.ToArray())
 				if (go && go.activeInHierarchy)
 					foreach (Component c in go.components.ToArray())

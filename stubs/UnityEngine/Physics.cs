@@ -124,10 +124,7 @@ namespace UnityEngine {
 		static bool InMask(Collider c, int mask) { return ((1 << c.gameObject.layer) & mask) != 0; }
 
 		static IEnumerable<Collider> Colliders() {
-			foreach (GameObject go in Engine.objects.ToArray())
-				if (go && go.activeInHierarchy)
-					foreach (Component c in go.components)
-						if (c is Collider col && col.Live) yield return col;
+			return Engine.Live<Collider>().Where(c => c.Live);
 		}
 
 		// Hits sorted nearest first. Triggers are hit (Unity 5's default); a collider the ray starts
@@ -236,10 +233,8 @@ namespace UnityEngine {
 		// when one side is a trigger and at least one has a rigidbody (itself or a parent) that
 		// detects collisions; colliders of one rigidbody do not pair.
 		internal static void Step() {
-			foreach (GameObject go in Engine.objects.ToArray())
-				if (go && go.activeInHierarchy)
-					foreach (Component c in go.components.ToArray())
-						if (c is Rigidbody rb && rb && !rb.isKinematic) rb.transform.position += rb.velocity * Time.deltaTime;
+			foreach (Rigidbody rb in Engine.Live<Rigidbody>())
+				if (!rb.isKinematic) rb.transform.position += rb.velocity * Time.deltaTime;
 
 			var live = Colliders().Select(c => (c: c, rb: c.attachedRigidbody)).Where(e => e.rb == null || e.rb.detectCollisions)
 				.Select(e => (e.c, e.rb, s: e.c.World())).ToList();
@@ -265,11 +260,8 @@ namespace UnityEngine {
 		static void Send(Collider self, Collider other, string message) {
 			if (!self) return;
 			Rigidbody rb = self.attachedRigidbody;
-			foreach (GameObject go in new[] { self.gameObject, rb ? rb.gameObject : null }.Distinct()) {
-				if (!go || !go.activeInHierarchy) continue;
-				foreach (Component c in go.components.ToArray())
-					if (c is MonoBehaviour && c) Engine.Invoke(c, message, other, false);
-			}
+			foreach (GameObject go in new[] { self.gameObject, rb ? rb.gameObject : null }.Distinct())
+				if (go) go.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
 		}
 
 		sealed class PairComparer : IEqualityComparer<(Collider, Collider)> {
