@@ -42,7 +42,10 @@ public class InteractionButtonUI : MonoBehaviour {
 			iui.ClearUI();
 
 		} else {
-			if (theInteraction)
+			// A greyed-out (AvailableDisabled) interaction only tells why it can't run.
+			if (theInteraction && theInteraction.GetAvailability() == ObjectInteraction.AvailabilityState.AvailableDisabled)
+				GameManager.instance.GetUiManager().ShowMessage(theInteraction.icon, theInteraction.shortMessage, 2f);
+			else if (theInteraction)
 				theInteraction.Interact(goParam, posParam);
 			iui.ClearUI();
 		}

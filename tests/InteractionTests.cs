@@ -259,15 +259,22 @@ public class InteractionTests : GameTest {
 		AssertNoErrors();
 	}
 
-	// Job 19: SHOOT asks for a weapon until one is drawn, then turns, aims and fires: the guard
-	// dies; with the EMP gun the lamp goes out. Each shot spends one round.
+	// Job 19: SHOOT asks for a gun while the EMP gun is drawn, and pressed greyed out it only
+	// shows that message; with the stun gun drawn it turns, aims and fires: the guard dies; with
+	// the EMP gun the lamp goes out. Each shot spends one round.
 	[Fact]
 	public void ShootGuardAndLamp() {
 		Scene("level", Build);
 		var shoot = guard.GetComponent<UseWeaponInteraction>();
+		Draw("emp");
 		Tap(guard);
 		Assert.Equal(ObjectInteraction.AvailabilityState.AvailableDisabled, shoot.GetAvailability());
-		Assert.Equal("need to select weapon", shoot.shortMessage);
+		Press("SHOOT");
+		Engine.Run(60);
+		Assert.Equal(100, guard.health);
+		Assert.Equal(2, player.GetItem("emp").GetWeaponRemainingAmmo());
+		Assert.True(Level.ui.IsShowingMessage());
+		Assert.Equal("need to select weapon", Level.ui.messageText.text);
 		Draw("stun");
 		Tap(guard);
 		Assert.Equal(ObjectInteraction.AvailabilityState.Available, shoot.GetAvailability());
