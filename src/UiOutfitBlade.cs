@@ -56,6 +56,7 @@ public class UiOutfitBlade : UiBlade {
 	// Update is called once per frame
 	void Update () {
 		// Refreshed every frame so purchases and focus changes show without events.
+		OnRefresh ();
 		UpdateUI ();
 	}
 

@@ -76,11 +76,11 @@ public class ShopTests : GameTest {
 
 	bool[] Tabs() { return tabs.Select(t => t.content.activeSelf).ToArray(); }
 	int Units() { return bar.attribsUI.Count(u => u.activeSelf); }
+	// Focuses item; the first focus opens the blade, which then stays open.
 	void Focus(VirtualGoodData item) {
 		loadout.SetItemFocus(item);
-		blade.SetActive(false);
 		blade.SetActive(true);
-		Engine.Frame();
+		Engine.Run(2);
 	}
 
 	[Fact]
@@ -133,6 +133,10 @@ public class ShopTests : GameTest {
 		Assert.True(Engine.RunUntil(() => Units() == 3, 30));
 		Engine.Run(10);
 		Assert.Equal(3, Units());
+		Focus(owned);
+		Assert.Equal(new[] { "OWNED", "UPGRADES 1/2" }, new[] { name.text, upgrades.text });
+		Focus(suit);
+		Assert.Equal(new[] { "SUIT", "150" }, new[] { name.text, price.text });
 		Assert.Equal(new[] { "0/2", "0/1" }, new[] { gadgets.text, pistols.text });
 		loadout.EquipPistol(pistol);
 		loadout.EquipGadget(suit);
