@@ -50,8 +50,9 @@ public class CharacterItem : MonoBehaviour {
 		return _owner;
 	}
 
+	/** A weapon out of its owner's inventory has no ammo left for that character */
 	public int GetWeaponRemainingAmmo() {
-		return IsWeapon() ? weaponObject.GetRemainingAmmo() : 0;
+		return IsWeapon() && _owner != null ? weaponObject.GetRemainingAmmo() : 0;
 	}
 
 	/** A weapon with ammo left that is not busy with a shot or a reload; it need not be drawn */

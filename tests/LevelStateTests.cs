@@ -175,6 +175,7 @@ public class LevelStateTests : GameTest {
 		Assert.True(GameObject.Find("AlarmedUI").activeSelf);
 		Assert.Equal(50, Level.bridge.stealthScore);
 		Assert.Equal(2, Level.player.GetItem("emp").GetWeaponRemainingAmmo());
+		Assert.False(Level.player.HasItem("stun"));
 
 		// Back on the root level the mission's loadout starts over.
 		Engine.LoadScene("1_1");
