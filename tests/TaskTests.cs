@@ -47,6 +47,13 @@ public class TaskTests : GameTest {
 		return bt.ExecutionStatus;
 	}
 
+	// Runs the tree, or runs it again with its tasks as they are now, until it ends.
+	static TaskStatus Run(BehaviorTree bt) {
+		bt.EnableBehavior();
+		Engine.RunUntil(() => bt.ExecutionStatus == TaskStatus.Success || bt.ExecutionStatus == TaskStatus.Failure, 300);
+		return bt.ExecutionStatus;
+	}
+
 	static void Check(params (GameObject on, Task task, bool success)[] cases) {
 		foreach (var c in cases)
 			Assert.True(c.success == (Run(c.on, c.task) == TaskStatus.Success), c.task.GetType().Name + " on " + c.on.name);
@@ -78,6 +85,7 @@ public class TaskTests : GameTest {
 			(p, new IsWithinRange { target = g, distance = 2.9f }, false),
 			(p, new IsWithinRange { target = crate, distance = 2 }, true),
 			(p, new IsWithinRange { target = crate, distance = 1.9f }, false),
+			(p, new IsWithinRange { distance = 3 }, false),
 			(p, new GetTakeDownTarget { storeValue = new SharedGameObject() }, false));
 
 		var seen = new SharedGameObject { Name = "seen" };
@@ -98,6 +106,12 @@ public class TaskTests : GameTest {
 			(p, new IsMoving(), true),
 			(p, new IsIdle(), false));
 		Assert.True(Engine.RunUntil(() => !player.IsMoving(true), 100));
+		// Run again with its target unset, the check forgets the earlier target.
+		var touch = new IsCollidingWith { source = p, target = g };
+		BehaviorTree touching = Tree("Touch", false, touch);
+		Assert.Equal(TaskStatus.Success, Run(touching));
+		touch.target.Value = null;
+		Assert.Equal(TaskStatus.Failure, Run(touching));
 		Check(
 			(p, new IsWeaponSelected(), true),
 			(p, new IsWeaponSelected { weaponID = "stun" }, true),
@@ -145,6 +159,18 @@ public class TaskTests : GameTest {
 		Assert.True(guard.IsWeaponSelected("pistol"));
 		Ok(g, new AimWeapon { target = p });
 		Assert.True(guard.IsAimingWeaponAt(player));
+		// A re-aim at the crate stopped while the old aim winds down; run again at the player
+		// while the guard aims at it, it succeeds.
+		var reaim = new AimWeapon { character = g, target = crate };
+		BehaviorTree aiming = Tree("Aim", false, reaim);
+		aiming.EnableBehavior();
+		Engine.Run(2);
+		aiming.DisableBehavior();
+		Assert.True(Engine.RunUntil(() => !guard.IsAimingWeapon(true), 100));
+		guard.AimWeapon(player);
+		Assert.True(Engine.RunUntil(() => guard.IsAimingWeaponAt(player), 100));
+		reaim.target.Value = p;
+		Assert.Equal(TaskStatus.Success, Run(aiming));
 		Ok(g, new StopAimWeapon());
 		Assert.False(guard.IsAimingWeapon(true));
 		Ok(g, new HolsterWeapon());
@@ -302,9 +328,16 @@ public class TaskTests : GameTest {
 		});
 		UiManager ui = Level.ui;
 		GameObject p = player.gameObject, g = guard.gameObject, s = new GameObject("Script");
-		Ok(s, new SelectObjectUI { selectObject = g });
+		// Its selection bound to a tree variable: run again, it selects the variable's new value.
+		var selection = new SharedGameObject { Name = "selection", Value = g };
+		BehaviorTree select = Tree("Select", false, new SelectObjectUI { selectObject = new SharedGameObject { Name = "selection" } });
+		select.variables.Add(selection);
+		Assert.Equal(TaskStatus.Success, Run(select));
 		Assert.Equal(new[] { "TAKE DOWN", "CANCEL" }, Menu());
 		Ok(s, new ClearSelectedObjectUI());
+		Assert.Empty(Menu());
+		selection.Value = crate;
+		Assert.Equal(TaskStatus.Success, Run(select));
 		Assert.Empty(Menu());
 		Ok(s, new SetInteractionAvailibility { interaction = g, interactionId = "shoot", isInteractable = false });
 		Assert.Equal(ObjectInteraction.AvailabilityState.AvailableDisabled, guard.GetComponent<UseWeaponInteraction>().GetAvailability());

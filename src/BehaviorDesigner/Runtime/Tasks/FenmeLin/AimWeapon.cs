@@ -30,6 +30,7 @@ namespace BehaviorDesigner.Runtime.Tasks.FenmeLin
       }
       animComplete = true;
       failed = false;
+      reaim = false;
       if(cc != null) {
         if(waitForCompletion.Value)
           animComplete = false;
@@ -83,7 +84,7 @@ namespace BehaviorDesigner.Runtime.Tasks.FenmeLin
     {
       character = null;
       target = null;
-      waitForCompletion.Value = true;
+      waitForCompletion = true;
     }
   }
 }

@@ -15,6 +15,7 @@ public class Die : Action {
 
   CharacterControl cc;
   bool animComplete;
+  bool wait;
 
   /// <summary>
   /// A clip plays the custom death animation; with no clip the default Die runs and waiting is
@@ -24,6 +25,7 @@ public class Die : Action {
     {
         cc = GetDefaultGameObject(character.Value).GetComponent<CharacterControl>();
         animComplete = true;
+        wait = waitForCompletion.Value;
         if(cc != null) {
          if(waitForCompletion.Value)
           animComplete = false;
@@ -33,9 +35,8 @@ public class Die : Action {
          }
          else {
            cc.Die();
-           // This writes into the shared value, so it stays false for later runs until OnReset
-           // restores it.
-           waitForCompletion.Value = false;
+           // Waiting is turned off for this run only; the shared value is kept.
+           wait = false;
               animComplete = true;
          }
         }
@@ -47,7 +48,7 @@ public class Die : Action {
   public override TaskStatus OnUpdate()
   {
       // Success is reported once the dying animation has stopped playing.
-      if(waitForCompletion.Value) {
+      if(wait) {
        if(cc != null)
           animComplete = !cc.IsPlayingDyingAnimation();
       }
@@ -61,7 +62,7 @@ public class Die : Action {
     // Zero crossfade and a duration of -1 are the defaults passed to DieWithAnimation.
     crossFadeTime.Value = 0;
     duration.Value = -1f;
-    waitForCompletion.Value = true;
+    waitForCompletion = true;
   }
 
 }

@@ -45,7 +45,7 @@ namespace BehaviorDesigner.Runtime.Tasks.FenmeLin
 		public override void OnReset()
 		{
 			character = null;
-            waitForCompletion.Value = true;
+            waitForCompletion = true;
 		}
 	}
 }

@@ -18,8 +18,7 @@ namespace BehaviorDesigner.Runtime.Tasks.FenmeLin
 		public override void OnStart()
 		{
             _source = GetDefaultGameObject(source.Value).GetComponent<CharacterControl>();
-			// _target is not cleared here, so a null target keeps the reference from an earlier
-			// run.
+			_target = null;
 			if (target.Value != null) _target = target.Value.GetComponent<CharacterControl>();
 		}
 

@@ -35,9 +35,8 @@ namespace BehaviorDesigner.Runtime.Tasks.FenmeLin
 		// Called when the task is updated
 		public override TaskStatus OnUpdate()
 		{
-			// When target is null both references stay null, and the transform branch below would
-			// dereference null.
-			if (_source == null) return TaskStatus.Failure;
+			// A missing source or target fails.
+			if (_source == null || (_target == null && _targetOther == null)) return TaskStatus.Failure;
 
 			// Boundary counts as in range: exactly distance away succeeds.
 			if (_target)

@@ -56,7 +56,7 @@ namespace BehaviorDesigner.Runtime.Tasks.FenmeLin
 			animationClip = null;
 			crossFadeTime.Value = 0.5f;
 			duration.Value = -1f;
-			waitForCompletion.Value = true;
+			waitForCompletion = true;
 		}
 	}
 }

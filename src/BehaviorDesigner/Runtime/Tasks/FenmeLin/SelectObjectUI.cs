@@ -15,20 +15,19 @@ namespace BehaviorDesigner.Runtime.Tasks.FenmeLin
 
 		public override void OnStart()
 		{
-			// Replaces the shared value with the resolved default object, so a null selection
-			// falls back to the task's own GameObject.
-			selectObject = GetDefaultGameObject(selectObject.Value); 
+			// A null selection falls back to the task's own GameObject; the shared value is kept.
+			GameObject go = GetDefaultGameObject(selectObject.Value);
 			_ui = GameObject.FindObjectOfType<UiManager>();
+			_selected = false;
 			if (_ui != null)
 			{                
-				_selected = _ui.SelectObject(selectObject.Value);
+				_selected = _ui.SelectObject(go);
 			}
 		}
 
 		public override TaskStatus OnUpdate()
 		{
-            // Failure also results when no UiManager exists, because _selected then keeps its last
-            // value.
+            // Failure also results when no UiManager exists.
             return _selected ? TaskStatus.Success : TaskStatus.Failure;
 		}
 

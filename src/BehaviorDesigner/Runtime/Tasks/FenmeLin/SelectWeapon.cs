@@ -129,7 +129,7 @@ namespace BehaviorDesigner.Runtime.Tasks.FenmeLin
             character = null;
             weaponIndex.Value = 0;
             weaponID.Value = string.Empty;
-			waitForCompletion.Value = true;
+			waitForCompletion = true;
 		}
 	}
 }

@@ -41,7 +41,7 @@ namespace BehaviorDesigner.Runtime.Tasks.FenmeLin
 		public override void OnReset()
 		{
 			character = null;
-			waitForCompletion.Value = true;
+			waitForCompletion = true;
 		}
 	}
 } 
