@@ -343,8 +343,6 @@ public class CharacterControl : MonoBehaviour {
 			refer.leftThigh = anim.GetBoneTransform(HumanBodyBones.LeftUpperLeg);
 			refer.leftUpperArm = anim.GetBoneTransform(HumanBodyBones.LeftUpperArm);
 			refer.pelvis = anim.GetBoneTransform(HumanBodyBones.Hips);
-			// The hips are stored for GetPosition after death.
-			posWhenDead = refer.pelvis;
 			refer.rightCalf = anim.GetBoneTransform(HumanBodyBones.RightLowerLeg);
 			refer.rightFoot = anim.GetBoneTransform(HumanBodyBones.RightFoot);
 			refer.rightForearm = anim.GetBoneTransform(HumanBodyBones.RightLowerArm);
@@ -360,6 +358,8 @@ public class CharacterControl : MonoBehaviour {
 			_ik.solver.rightArmChain.bendConstraint.bendGoal = refer.rightForearm;
 			_ik.solver.rightArmChain.bendConstraint.weight = 1f;
 		}
+		// The hips are stored for GetPosition after death.
+		posWhenDead = anim.GetBoneTransform(HumanBodyBones.Hips);
 
 		if (_ikLook == null) {
 			_ikLook = gameObject.AddComponent<LookAtIK>();
@@ -841,8 +841,8 @@ public class CharacterControl : MonoBehaviour {
 
 	/** Event for when weapons reloading, should not be used outside of CharacterControl class! */
 	IEnumerator _ReloadWeaponAnimIK() {
-		// The left hand is taken even when the weapon has no ammo location, and MUTEX is held for
-		// the whole reload.
+		// The left hand is taken even when the weapon has no ammo location (then released at once),
+		// and MUTEX is held for the whole reload.
 		MUTEX += 1;
 		ikHandle h = _SysTakeIkHandle(ikHandle.BodyPart.LeftHand);
 
@@ -859,6 +859,7 @@ public class CharacterControl : MonoBehaviour {
 				h.Release(reloadTime);
 				yield return new WaitForSeconds(reloadTime);
 			}
+			else h.Release(0f);
 		}
 		MUTEX -= 1;
 		yield break;
@@ -1101,6 +1102,7 @@ public class CharacterControl : MonoBehaviour {
 	}
 	
 	IEnumerator _AimWeapon_START() {
+		_EndAim = false;
 		if (IsDragging(true)) {
 			yield return StartCoroutine(_Drag_END());
 		}
@@ -1141,7 +1143,6 @@ public class CharacterControl : MonoBehaviour {
 		// weapon is kept aligned to the target until the aim is ended.
 		MUTEX += 1; // MUTEX: Start of mutex _AimWeapon_EXECUTE
 
-		_EndAim = false;
 		// Targets within 35 degrees of the forward direction are aimed at without turning the
 		// body.
 		float minAngle = 35;
@@ -1921,7 +1922,7 @@ public class CharacterControl : MonoBehaviour {
 				}
 				if (_isTurn) {
 					// With turnToSpeed 0 or less the character snaps straight to the heading.
-					transform.LookAt(currentTurnDestination);
+					transform.LookAt(new Vector3(currentTurnDestination.x, transform.position.y, currentTurnDestination.z));
 				}
 			}
 			
@@ -1986,7 +1987,7 @@ public class CharacterControl : MonoBehaviour {
 
 	public bool IsMovingPending() {
 		if (_n == null) return false; // cloaked or uninitialized
-		return isMovingAssumption || _n.hasPath || _n.pathPending;
+		return _isMovingPending;
 	}
 
 	IEnumerator _MoveTo_START() {
@@ -2020,7 +2021,7 @@ public class CharacterControl : MonoBehaviour {
 			float tm = 0.5f;
 			// The assumption lasts at most 0.5 s and may end earlier once the agent reports its
 			// path state.
-			while (tm > 0f && _n != null && (!_n.hasPath || !_n.pathPending)) {
+			while (tm > 0f && _n != null && !_n.hasPath && _n.pathPending) {
 					// if assumption expires, remove it, else if not done pending, keep checking...
 					yield return new WaitForEndOfFrame();
 					tm -= Time.deltaTime;
@@ -2036,6 +2037,7 @@ public class CharacterControl : MonoBehaviour {
 			// The agent is stopped before its path is reset so the walk animation ends in sync.
 			_n.Stop();	// stops the walk anim in sync
 			_n.ResetPath();
+			_n.Resume();
 			currentDestination = transform.position;
 		}
 		yield return new WaitForEndOfFrame();
@@ -2468,7 +2470,7 @@ public class CharacterControl : MonoBehaviour {
 	 * @param easeInOut Ease the movement in and out instead of moving linearly.
 	 */
 	public void MoveNoNavigation(Vector3 destination, float duration, bool easeInOut = false) {
-		StartCoroutine(_MoveNoNavigation(destination, transform.forward, duration, easeInOut));
+		StartCoroutine(_MoveNoNavigation(destination, transform.eulerAngles, duration, easeInOut));
 	}
 
 	/**

@@ -1,4 +1,5 @@
 using UnityEngine;
+using RootMotion.FinalIK;
 using Xunit;
 
 /// <summary>
@@ -60,10 +61,14 @@ public class CharacterTests : GameTest {
 
 	// Hits: none below 1 damage, armour above 1 divides (truncated), death at 0 health, the dead
 	// take no more hits, refuse orders and lie ragdolled; a living body ragdolls and gets up; a
-	// dying animation plays out before the ragdoll.
+	// dying animation plays out before the ragdoll. The guard comes with its own IK component; dead,
+	// it is found at its hips.
 	[Fact]
 	public void DamageArmourDeathAndRagdoll() {
-		Scene("level", Build);
+		Scene("level", () => {
+			Build();
+			guard.gameObject.AddComponent<FullBodyBipedIK>();
+		});
 		Hit(guard, -5);
 		Assert.Equal(100, guard.health);
 		guard.armor = 4;
@@ -79,6 +84,7 @@ public class CharacterTests : GameTest {
 		Assert.Equal(1, Level.gameManager.GetDeadNPCsCount());
 		Assert.Equal(0, Level.gameManager.GetAliveNPCsCount());
 		Assert.True(guard.ragdolled);
+		Assert.Equal(guard.transform.Find("Hips").position, guard.GetPosition());
 		Assert.False(guard.GetComponent<Collider>().enabled || guard.GetComponent<NavMeshAgent>().enabled);
 		Assert.False(guard.transform.Find("Hips").GetComponent<Rigidbody>().isKinematic);
 		Assert.False(guard.CanMove(Vector3.one) || guard.CanSelectWeapon("rifle"));
@@ -178,8 +184,9 @@ public class CharacterTests : GameTest {
 		Assert.False(guard.CanSee(player));
 	}
 
-	// Orders: a walk is cancelled; aiming and the drawn weapon outlast a plain cancel but not a
-	// full one; blocked orders are refused; a turn faces the point.
+	// Orders: a walk is cancelled; an aim stopped while pending ends; aiming and the drawn weapon
+	// outlast a plain cancel but not a full one; blocked orders are refused; a turn faces the point
+	// level, also from a raised floor, and a move without navigation keeps the heading.
 	[Fact]
 	public void OrdersAndCancelling() {
 		Scene("level", Build);
@@ -196,6 +203,9 @@ public class CharacterTests : GameTest {
 		guard.SelectWeapon("rifle");
 		Assert.True(Engine.RunUntil(() => guard.IsWeaponSelected(false), 100));
 		guard.AimWeapon(player);
+		guard.StopAimWeapon();
+		Assert.True(Engine.RunUntil(() => !guard.IsAimingWeapon(true), 100));
+		guard.AimWeapon(player);
 		Assert.True(Engine.RunUntil(() => guard.IsAimingWeaponAt(player), 100));
 		guard.CancelOrders();
 		Engine.Run(10);
@@ -211,8 +221,13 @@ public class CharacterTests : GameTest {
 		Assert.True(guard.IsIdle() && !guard.IsWeaponSelected(true));
 		Assert.Equal(r, guard.transform.rotation);
 		guard.BlockOrders(false);
+		guard.transform.position = Vector3.up;
 		guard.TurnTo(new Vector3(5, 0, 0));
 		Assert.True(Engine.RunUntil(() => !guard.IsTurning(true), 100));
+		Assert.True(Vector3.Angle(guard.transform.forward, Vector3.right) < 1);
+		guard.MoveNoNavigation(new Vector3(2, 1, 0), 0.2f);
+		Assert.True(Engine.RunUntil(() => !guard.IsMovingNoNavigation(), 100));
+		Assert.Equal(new Vector3(2, 1, 0), guard.transform.position);
 		Assert.True(Vector3.Angle(guard.transform.forward, Vector3.right) < 1);
 		AssertNoErrors();
 	}

@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
+using RootMotion.FinalIK;
 using Xunit;
 
 /// <summary>
@@ -260,8 +261,9 @@ public class InteractionTests : GameTest {
 	}
 
 	// Job 19: SHOOT asks for a gun while the EMP gun is drawn, and pressed greyed out it only
-	// shows that message; with the stun gun drawn it turns, aims and fires: the guard dies; with
-	// the EMP gun the lamp goes out. Each shot spends one round.
+	// shows that message; with the stun gun drawn it turns, aims and fires: the guard dies, and the
+	// reload (the gun has no magazine to reach for) gives the left hand back; with the EMP gun the
+	// lamp goes out. Each shot spends one round.
 	[Fact]
 	public void ShootGuardAndLamp() {
 		Scene("level", Build);
@@ -282,6 +284,7 @@ public class InteractionTests : GameTest {
 		Done(shoot);
 		Assert.False(guard.IsAlive());
 		Assert.False(player.IsAimingWeapon(true));
+		Assert.Equal(0, player.GetComponent<FullBodyBipedIK>().solver.leftHandEffector.positionWeight);
 		Assert.Equal(1, player.GetItem("stun").GetWeaponRemainingAmmo());
 
 		Draw("emp");

@@ -4,7 +4,7 @@
 // transform toward that destination at speed, turning about the vertical
 // toward the motion at angularSpeed degrees per second, with Time.deltaTime (so not while time is
 // stopped). On arrival (within stoppingDistance) the path ends: hasPath turns false. Stop halts
-// the agent on its path until a new SetDestination; disabling the agent drops its path.
+// the agent, on this path and any later one, until Resume; disabling the agent drops its path.
 namespace UnityEngine {
 	public class NavMeshAgent : Behaviour {
 		public float speed = 3.5f;
@@ -37,7 +37,6 @@ namespace UnityEngine {
 			if (!Usable("SetDestination")) return false;
 			_destination = new Vector3(target.x, Position.y, target.z);
 			_hasPath = true;
-			stopped = false;
 			return true;
 		}
 		public void ResetPath() {
@@ -45,6 +44,9 @@ namespace UnityEngine {
 		}
 		public void Stop() {
 			if (Usable("Stop")) stopped = true;
+		}
+		public void Resume() {
+			if (Usable("Resume")) stopped = false;
 		}
 
 		void OnDisable() {
