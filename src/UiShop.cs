@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Shop overlay; other screens check IsShopOpen so Escape closes the shop first instead of leaving
-/// the scene.
+/// Shop overlay; other screens check IsShopOpen in Update and the shop closes on Escape in
+/// LateUpdate, so Escape closes the shop first instead of also leaving the scene.
 /// </summary>
 public class UiShop : MonoBehaviour {
 	public enum ShopUiTab{
@@ -30,8 +30,8 @@ public class UiShop : MonoBehaviour {
 				}
 	}
 	
-	// Update is called once per frame
-	void Update () {
+	// LateUpdate is called once per frame, after every Update
+	void LateUpdate () {
 		if (Input.GetKeyUp (KeyCode.Escape) && uiRoot.activeSelf) {
 						CloseShop ();
 				}

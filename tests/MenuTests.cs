@@ -197,6 +197,11 @@ public class MenuTests : GameTest {
 		Assert.True(shop.IsShopOpen());
 		Assert.True(shop.tabLives.content.activeSelf);
 		Assert.Equal("missions", Level);
+		// Escape closes the shop and stays on the briefing.
+		Engine.KeyUp(KeyCode.Escape);
+		Engine.Run(2);
+		Assert.False(shop.IsShopOpen());
+		Assert.Equal("missions", Level);
 		Scene("missions", Briefing);
 		Assert.False(brief.rootCampaignSelector.activeSelf);
 		Engine.KeyUp(KeyCode.Escape);

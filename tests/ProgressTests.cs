@@ -83,6 +83,13 @@ public class ProgressTests : GameTest {
 		Assert.Equal(70, GameProgress.GetMissionScore(0, 0));
 		Assert.Equal(30, Economy.GetXp());
 		Assert.False(r.campaignCompletedRoot.activeSelf);
+		// Escape closes a shop opened here and stays on the results.
+		var shop = Object.FindObjectOfType<UiShop>();
+		shop.OpenShopUi();
+		Engine.KeyUp(KeyCode.Escape);
+		Engine.Run(2);
+		Assert.False(shop.IsShopOpen());
+		Assert.Equal("levelcomplete", Level);
 		r.Continue();
 		Engine.Frame();
 		Assert.Equal("missions", Level);
@@ -129,6 +136,13 @@ public class ProgressTests : GameTest {
 		Assert.Equal(new[] { 1, 5 }, new[] { Economy.GetXpLevel(), Economy.GetXp() });
 		Assert.True(up.rootRewards.GetChild(0).gameObject.activeSelf);
 		Assert.False(r.menuButton.activeSelf);
+		// Escape closes a shop opened over the popup and leaves the reward unclaimed.
+		var shop = Object.FindObjectOfType<UiShop>();
+		shop.OpenShopUi();
+		Engine.KeyUp(KeyCode.Escape);
+		Engine.Frame();
+		Assert.False(shop.IsShopOpen());
+		Assert.True(up.IsUiActive());
 		Engine.KeyUp(KeyCode.Escape);
 		Engine.Frame();
 		Assert.False(up.IsUiActive());

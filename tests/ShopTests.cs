@@ -24,8 +24,9 @@ public class ShopTests : GameTest {
 	static Text Label(string n, Transform parent) { return Make<Text>(n, parent); }
 
 	// The shop screen: its manager, the loading screen, the overlay with its four tabs, a loadout
-	// with its outfit blade (closed), a power bar and two slot counters.
-	void Shop(bool showOnStart = false) {
+	// with its outfit blade (closed), a power bar and two slot counters; the manager built first or
+	// last, so its Update runs before or after the overlay's.
+	void Shop(bool showOnStart = false, bool managerLast = false) {
 		pistol = new VirtualGoodData { name = "pistol", itemName = "Silent pistol", description = "Quiet.", priceC1 = 2000, power = 3, upgrades = new[] { scope, grip } };
 		owned = new VirtualGoodData { name = "owned", itemName = "Owned", power = 3, priceC1 = 900, upgrades = new[] { scope, grip } };
 		suit = new VirtualGoodData { name = "suit", itemName = "Suit", priceC2 = 150, armor = 2 };
@@ -34,9 +35,7 @@ public class ShopTests : GameTest {
 		Engine.RegisterScene("main", () => { });
 		Engine.RegisterScene("missions", () => { });
 		Scene("shop", () => {
-			// Built before the overlay, so its Update runs first: in the other order one Escape
-			// closes the overlay and also leaves the screen (UiShopManager.cs:14).
-			manager = Make<UiShopManager>("ShopManager");
+			if (!managerLast) manager = Make<UiShopManager>("ShopManager");
 			eco = Make<Economy>("Economy");
 			eco.spriteCash = new Sprite(); eco.spriteDiamonds = new Sprite();
 			eco.colorCash = Color.green; eco.colorDiamonds = Color.blue;
@@ -71,6 +70,7 @@ public class ShopTests : GameTest {
 			pistols = Label("Pistols", null);
 			pistols.gameObject.AddComponent<UiLoadoutCounter>().type = VirtualGoodData.VirtualGoodType.PrimaryPistol;
 			foreach (var c in Object.FindObjectsOfType<UiLoadoutCounter>()) c.txtLabel = c.GetComponent<Text>();
+			if (managerLast) manager = Make<UiShopManager>("ShopManager");
 		});
 	}
 
@@ -85,19 +85,23 @@ public class ShopTests : GameTest {
 
 	[Fact]
 	public void EscapeClosesTheShopOverlayThenLeavesTheShopScreen() {
-		Shop();
-		Assert.False(shop.IsShopOpen());
-		shop.OpenShopUi(UiShop.ShopUiTab.Lives);
-		Assert.True(shop.IsShopOpen());
-		Assert.Equal(new[] { false, true, false, false }, Tabs());
-		Engine.KeyUp(KeyCode.Escape);
-		Engine.Run(3);
-		Assert.False(shop.IsShopOpen());
-		Assert.Equal("shop", Application.loadedLevelName);
-		Engine.KeyUp(KeyCode.Escape);
-		Engine.Frame();
-		Assert.True(loadingUI.activeSelf);
-		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "main", 10));
+		// Whichever of the manager and the overlay updates first.
+		foreach (bool managerLast in new[] { false, true }) {
+			Shop(managerLast: managerLast);
+			Assert.False(shop.IsShopOpen());
+			shop.OpenShopUi(UiShop.ShopUiTab.Lives);
+			Assert.True(shop.IsShopOpen());
+			Assert.Equal(new[] { false, true, false, false }, Tabs());
+			Engine.KeyUp(KeyCode.Escape);
+			Engine.Run(3);
+			Assert.False(shop.IsShopOpen());
+			Assert.Equal("shop", Application.loadedLevelName);
+			Assert.False(loadingUI.activeSelf);
+			Engine.KeyUp(KeyCode.Escape);
+			Engine.Frame();
+			Assert.True(loadingUI.activeSelf);
+			Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "main", 10));
+		}
 		AssertNoErrors();
 	}
 
