@@ -256,7 +256,7 @@ public class Economy : MonoBehaviour {
         StorageUtil.SetValueInt("eco.xp", _xp);
 
         // Upgrade Level?
-        if (_xp >= XP_LEVEL) {
+        while (_xp >= XP_LEVEL) {
             _xp -= XP_LEVEL;
             StorageUtil.SetValueInt("eco.xp", _xp);
 
