@@ -59,7 +59,7 @@ public class InitScenePersistence : MonoBehaviour {
     }
     
     /// <summary>
-    /// stealthScore is not set here, so it keeps its current static value.
+    /// stealthScore starts fresh at 100, as on a mission's root level.
     /// </summary>
     private void LoadTestLoadout() {
         emp    = 2;
@@ -69,6 +69,7 @@ public class InitScenePersistence : MonoBehaviour {
         map    = 1;
         kungFu = 1;
         alarm  = 0;
+        stealthScore = 100;
     }
     
     // Use this for initialization
