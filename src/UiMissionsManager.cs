@@ -88,8 +88,9 @@ public class UiMissionsManager : MonoBehaviour {
 			// Hides the map marker until the map has moved, so it never shows at the old location.
 			rootMapTarget.gameObject.SetActive(false);
 
-			// Started by name; each refresh starts new copies without stopping running ones, so
-			// fast paging can interleave reveals.
+			// Started by name, so each refresh stops the previous mission's reveal before starting anew.
+			StopCoroutine ("AppearLevelInfo");
+			StopCoroutine ("ZoomToMapLocation");
 			StartCoroutine ("AppearLevelInfo");
 			
 			StartCoroutine("ZoomToMapLocation");
@@ -141,6 +142,8 @@ public class UiMissionsManager : MonoBehaviour {
 			imgMC2.sprite = selectedMission.missionSupport2;
 			if (!string.IsNullOrEmpty (selectedMission.supportText2)) {
 				txtMC2.text = selectedMission.supportText2;
+			} else {
+				txtMC2.text = string.Empty;
 			}
 
 			yield return new WaitForSeconds (0.1f);
