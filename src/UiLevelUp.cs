@@ -79,6 +79,8 @@ public class UiLevelUp : MonoBehaviour {
 			ActiveRewardForXP();
 			_wasBackActive = backButtonTopBar.activeSelf;
 			backButtonTopBar.SetActive(false);
+			rewardRoot.SetActive (false);
+			claim.SetActive (false);
 			rootUI.SetActive (true);
 
 			StartCoroutine (Appear ());
