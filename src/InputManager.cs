@@ -88,7 +88,7 @@ public class InputManager : MonoBehaviour {
 		if (Input.GetMouseButtonDown (1)) {
 			lastTap = null;
 			// A right click resets the double-tap target.
-			lastClickTime = Time.time;
+			lastClickTime = 0;
 		}
 	}
 

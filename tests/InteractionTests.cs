@@ -95,6 +95,13 @@ public class InteractionTests : GameTest {
 		Assert.NotEqual(TaskStatus.Inactive, guard.onDeselectUI.ExecutionStatus);
 		Assert.False(player.IsTakingDown(true));
 
+		// A tap just after a right click is a plain tap: it opens the menu.
+		Engine.Run(10);
+		Engine.Mouse(1, true, Vector3.zero);
+		Engine.Frame();
+		Level.Tap(guard.gameObject);
+		Assert.Equal(new[] { "TAKE DOWN", "SHOOT", "CANCEL" }, Labels());
+
 		Tap(guard);
 		Level.Tap(guard.gameObject);
 		Assert.True(player.IsTakingDown(true));
