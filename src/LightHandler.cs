@@ -202,6 +202,7 @@ public class LightHandler : MonoBehaviour
                 attachedLight.intensity += Time.deltaTime * intensityWobbleSpeed;
                 yield return new WaitForEndOfFrame();
             }
+            yield return new WaitForEndOfFrame();
         }
     }
 

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using FenmeLin.MultiTag;
 using UnityEngine;
 using UnityEngine.UI;
@@ -57,8 +58,11 @@ public class SecurityTests : GameTest {
 
 	[Fact]
 	public void CameraLightRaisesAnAlarmThatEndsTheGame() {
-		Scene("level", Build);
+		// The lamp wobbles down to its full intensity, so it stays steady; the level still loads
+		// (on a worker, so that a stalled load fails the test instead of hanging the run).
+		Assert.True(Task.Run(() => Scene("level", () => { Build(); Level.lamp.intensityWobble = 1; })).Wait(10000));
 		Engine.Run(3);
+		Assert.Equal(1f, Level.lamp.attachedLight.intensity);
 		Assert.False(alarmUI.activeSelf);
 		MovePlayer(8, 0);
 		Assert.True(alarmUI.activeSelf);
