@@ -47,7 +47,7 @@ public class PlayerHandler : MonoBehaviour
         
         float vis = _player.visibilityModifier;
         float invVis = 1.0f - vis;
-        // Every frame this flips visibility to 1 minus its current value.
+        // Every frame the secondary visibility is set to 1 minus the primary, which stays as is.
         _player.SetVisibilityModifier(invVis, true);
 
 		if (_player.IsTakeDownPending())
