@@ -13,6 +13,8 @@ public class MiniMapManager : MonoBehaviour
     private CameraManager _camManager;
 
     private GameObject _rootContent;
+    private Coroutine _resetTransCam;
+    private int _cullMaskOrig;
 
     public Material defaultItemMaterial;
 
@@ -77,14 +79,15 @@ public class MiniMapManager : MonoBehaviour
             if (_isShowing)
             {
                 Camera transCam = _camManager.GetTransitionCamera();
-                int cullMaskOrig = transCam.cullingMask;
                 // The transition camera borrows the map culling mask during the zoom and gets its
-                // own back after ZOOMSPEED seconds.
+                // own back after ZOOMSPEED seconds, also when shown again before then.
+                if (_resetTransCam != null) StopCoroutine(_resetTransCam);
+                else _cullMaskOrig = transCam.cullingMask;
                 transCam.cullingMask = mapCamera.cullingMask;
 
                 _camManager.SwitchToCam(mapCamera, ZOOMSPEED);
 
-                StartCoroutine(ResetTransitionCam(cullMaskOrig, ZOOMSPEED));
+                _resetTransCam = StartCoroutine(ResetTransitionCam(_cullMaskOrig, ZOOMSPEED));
             }
             else
             {
@@ -100,6 +103,7 @@ public class MiniMapManager : MonoBehaviour
 
         Camera transCam = _camManager.GetTransitionCamera();
         transCam.cullingMask = cmask;
+        _resetTransCam = null;
     }
 
     public bool IsShowing()
