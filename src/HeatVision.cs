@@ -8,6 +8,7 @@ using UnityEngine;
 public class HeatVision : MonoBehaviour {
     private ObjectShaderFX[] _heats;
     private Light[] lights;
+    private Light[] lightsOn;
     private LightHandler[] lightHandlers;
     
     private void OnEnable() {
@@ -24,7 +25,7 @@ public class HeatVision : MonoBehaviour {
     }
     
     private void OnDisable() {
-        // Every cached light is switched on, whatever state it had before heat vision.
+        // The cached lights that were on before heat vision are switched on again.
         EnableLights(true);
         FixLightHandler(false);
         foreach (var h in _heats) {
@@ -37,7 +38,8 @@ public class HeatVision : MonoBehaviour {
             lights = FindObjectsOfType<Light>();
         }
 
-        foreach (var l in lights) {
+        if (!enable) lightsOn = System.Array.FindAll(lights, l => l.enabled);
+        foreach (var l in enable ? lightsOn : lights) {
             l.enabled = enable;
         }
     }

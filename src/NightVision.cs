@@ -13,6 +13,7 @@ public class NightVision : MonoBehaviour {
     
     Material mat;
     private Light[] lights;
+    private Light[] lightsOn;
     
     private Color memColor;
     private float memIntensity;
@@ -33,7 +34,8 @@ public class NightVision : MonoBehaviour {
     }
     
     private void EnableLights(bool enable) {
-        foreach (var l in lights) {
+        if (!enable) lightsOn = System.Array.FindAll(lights, l => l.enabled);
+        foreach (var l in enable ? lightsOn : lights) {
             l.enabled = enable;
         }
     }
