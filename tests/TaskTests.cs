@@ -43,8 +43,7 @@ public class TaskTests : GameTest {
 		BehaviorTree bt = go.AddComponent<BehaviorTree>();
 		bt.tasks.Add(task);
 		bt.variables.AddRange(vars);
-		Engine.RunUntil(() => bt.ExecutionStatus == TaskStatus.Success || bt.ExecutionStatus == TaskStatus.Failure, 300);
-		return bt.ExecutionStatus;
+		return Run(bt);
 	}
 
 	// Runs the tree, or runs it again with its tasks as they are now, until it ends.
