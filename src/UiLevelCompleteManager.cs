@@ -135,7 +135,8 @@ public class UiLevelCompleteManager : MonoBehaviour {
 		// A stored score of zero counts as never cleared, so XP is only awarded on the first
 		// completion.
 		_newMission = _highscore == 0;
-		_stealthbonus = StorageUtil.GetValueInt ("gp.result-stealth", 0);
+		// A stealth score is at least 1, as the bridge keeps it, so a saved score marks a clear.
+		_stealthbonus = Mathf.Max (1, StorageUtil.GetValueInt ("gp.result-stealth", 0));
 
 		txtCampaign.text = _textCampaignTitle;
 		txtMission.text = _textMissionTitle;
@@ -179,10 +180,8 @@ public class UiLevelCompleteManager : MonoBehaviour {
 		txtScoreObj.text = string.Empty + objScore;
 		int totalScore = objScore;
 
-		// The best score is saved only when beaten, so an equal or lower run leaves it unchanged.
 		if (totalScore > _highscore) {
 			txtHighscore.text = "BEST STEALTH: " + totalScore;
-			GameProgress.SetMissionScore (_campaign, _mission, totalScore);
 		}
 
 		if (_newMission) {
@@ -198,6 +197,12 @@ public class UiLevelCompleteManager : MonoBehaviour {
 				Economy.AddXp(1);
 				yield return new WaitForEndOfFrame();
 			}
+		}
+
+		// The best score is saved only when beaten, so an equal or lower run leaves it unchanged,
+		// and only after the XP count-up, so an interrupted first clear still counts as new.
+		if (totalScore > _highscore) {
+			GameProgress.SetMissionScore (_campaign, _mission, totalScore);
 		}
 
 		yield return new WaitForEndOfFrame ();
