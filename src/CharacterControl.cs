@@ -1195,7 +1195,7 @@ public class CharacterControl : MonoBehaviour {
 			Vector3 posLine1 = animator.GetBoneTransform(HumanBodyBones.RightUpperArm).position;
 			posLine1.y = 0;
 
-			Vector3 posLine2 = wb.transform.transform.position;
+			Vector3 posLine2 = wb.transform.position;
 			posLine2.y = 0;
 
 			_distanceAimFromSholder = Vector3.Distance(posLine1, posLine2);

@@ -20,7 +20,7 @@ public class CanSee : Conditional {
 	  public override void OnStart()
     {
        _source = GetDefaultGameObject(source.Value).GetComponent<CharacterControl>();
-       GameObject go = (GameObject)target.Value;
+       GameObject go = target.Value;
        _target = null;
        
        // Unlike source, a null target does not fall back to the tree's GameObject; it simply makes

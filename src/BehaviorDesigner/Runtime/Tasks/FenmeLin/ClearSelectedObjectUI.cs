@@ -15,7 +15,7 @@ namespace BehaviorDesigner.Runtime.Tasks.FenmeLin
 			_ui = GameObject.FindObjectOfType<UiManager>();
 			// With no UiManager present the task still reports Success.
 			if(_ui!=null)
-				_ui.SelectObject((GameObject)null);
+				_ui.SelectObject(null);
 		}
 		public override TaskStatus OnUpdate()
 		{
