@@ -1712,8 +1712,7 @@ public class CharacterControl : MonoBehaviour {
 	 * The execution of a take down attack, MUST be in a stopable Coroutine, called by public method
 	 */
 	IEnumerator _TakeDown_EXECUTE() {
-		Transform tOrig = takeDownTarget.transform;
-		Transform t = tOrig;
+		Transform t = takeDownTarget.transform;
 
 		if (takeDownVictimMarker != null)
 		{
@@ -2952,9 +2951,8 @@ public class CharacterControl : MonoBehaviour {
 
 	/** Determine if this character has any orders active */
 	public bool HasActiveOrders(bool orPending, bool includeWeaponSelect = false, bool includeAim = false, bool includeDrag = false) {
-		bool r = false;
 		// A dead character never reports active orders.
-		if (!IsAlive()) return r;
+		if (!IsAlive()) return false;
 
 		if (IsMoving(orPending)) return true;
 		if (IsTakingDown(orPending)) return true;
@@ -2966,7 +2964,7 @@ public class CharacterControl : MonoBehaviour {
 		if (includeAim && IsAimingWeapon(orPending)) return true;
 		if (includeDrag && IsDragging(orPending)) return true;
 
-		return r;
+		return false;
 	}
 
 	/** Stops orders in progress, such as cancels the active move order or stops taking down another character */

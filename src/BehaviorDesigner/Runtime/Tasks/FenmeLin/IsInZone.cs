@@ -18,10 +18,9 @@ namespace BehaviorDesigner.Runtime.Tasks.FenmeLin
 		public override void OnStart()
 		{
             _source = GetDefaultGameObject(source.Value).GetComponent<CharacterControl>();
-			GameObject tempZone = zone.Value;
 			// Cleared each start so a stale zone from a previous run is never tested.
 			_zone               = null;
-			if (tempZone != null) _zone = tempZone.GetComponent<TriggerZone>();
+			if (zone.Value != null) _zone = zone.Value.GetComponent<TriggerZone>();
 		}
 
         // Called when the task is updated
