@@ -3142,8 +3142,8 @@ public class CharacterControl : MonoBehaviour {
 	
 	void setKinematic(bool newValue) {
 		// Props are skipped so items held in a hand keep their own physics setting.
-		Component[] rigClc = GetComponentsInChildren(typeof(Rigidbody));
-		foreach (Component rg in rigClc) {
+		Component[] rigidbodyCollection = GetComponentsInChildren(typeof(Rigidbody));
+		foreach (Component rg in rigidbodyCollection) {
 			if (!PropUtil.IsProp(rg.gameObject)) {
 				(rg as Rigidbody).isKinematic = newValue;
 			}

@@ -357,8 +357,8 @@ public class ObjectInteraction : MonoBehaviour {
 			ObjectInteraction[] interactions = normObject.GetComponents<ObjectInteraction>();
 			if(sortPriority)
 			{
-				Array.Sort(interactions, delegate(ObjectInteraction user1, ObjectInteraction user2) {
-					return user1.priority.CompareTo(user2.priority);
+				Array.Sort(interactions, delegate(ObjectInteraction a, ObjectInteraction b) {
+					return a.priority.CompareTo(b.priority);
 				});
 			}
 			return interactions;

@@ -15,10 +15,10 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityGameObject
 		{
 
 			// Fails without touching storeValue when the game manager has no current player.
-			CharacterControl snes = GameManager.instance.GetCurrentPlayer();
-			if (snes != null) 
+			CharacterControl player = GameManager.instance.GetCurrentPlayer();
+			if (player != null) 
 			{
-				storeValue.Value = snes.gameObject;
+				storeValue.Value = player.gameObject;
 				return TaskStatus.Success;
 			}
 			return TaskStatus.Failure;
