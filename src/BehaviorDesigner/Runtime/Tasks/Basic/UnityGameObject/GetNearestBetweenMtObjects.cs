@@ -57,9 +57,9 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityGameObject
 				// Distances are compared squared; a zero maximum means no upper bound. curMin also
 				// tightens to the best distance found so far.
 				float curMin          = (maxDistance.Value == 0)? Mathf.Infinity : maxDistance.Value * maxDistance.Value;
-				// curMax holds the squared minimum distance, e.g. minDistance 3 gives 9; objects
+				// E.g. minDistance 3 gives a squared minimum of 9; objects
 				// closer than that are skipped.
-				float curMax          = (minDistance.Value == 0)? Mathf.Infinity : minDistance.Value * minDistance.Value;
+				float minDistanceSqr  = (minDistance.Value == 0)? Mathf.Infinity : minDistance.Value * minDistance.Value;
 				ReadOnlyCollection<GameObject> objects = global::FenmeLin.MultiTag.Tags.FindGameObjectsWithTag(multiTag.Value);
 
 				foreach (GameObject go in objects)
@@ -71,7 +71,7 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityGameObject
 						// one.
 						if (distance <= curMin)
 						{
-							if (minDistance.Value == 0 || distance >= curMax)
+							if (minDistance.Value == 0 || distance >= minDistanceSqr)
 							{
 								nearestObj = go;
 								curMin     = distance;

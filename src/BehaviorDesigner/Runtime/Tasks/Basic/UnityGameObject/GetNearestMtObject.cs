@@ -34,7 +34,7 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityGameObject
 			// A zero maximum means unbounded; otherwise e.g. maxDistance 5 allows squared
 			// distances up to 25.
 			float curMin          = (maxDistance.Value == 0)? Mathf.Infinity : maxDistance.Value * maxDistance.Value;
-			float curMax          = (minDistance.Value == 0)? Mathf.Infinity : minDistance.Value * minDistance.Value;
+			float minDistanceSqr  = (minDistance.Value == 0)? Mathf.Infinity : minDistance.Value * minDistance.Value;
 			ReadOnlyCollection<GameObject> objects = global::FenmeLin.MultiTag.Tags.FindGameObjectsWithTag(multiTag.Value);
 
 			foreach (GameObject go in objects)
@@ -46,7 +46,7 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityGameObject
 					{
 						// A zero minimum accepts any distance, including objects at the source
 						// position itself.
-						if (minDistance.Value == 0 || distance >= curMax)
+						if (minDistance.Value == 0 || distance >= minDistanceSqr)
 						{
 							nearestObj = go;
 							curMin     = distance;

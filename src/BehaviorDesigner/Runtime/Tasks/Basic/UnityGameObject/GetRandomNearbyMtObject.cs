@@ -33,8 +33,8 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityGameObject
 			if (cc)
 					sourcePos = cc.GetPosition();
 			// Bounds are squared to match sqrMagnitude; zero maximum means no upper limit.
-			float curMin          = (maxDistance.Value == 0)? Mathf.Infinity : maxDistance.Value * maxDistance.Value;
-			float curMax          = (minDistance.Value == 0)? Mathf.Infinity : minDistance.Value * minDistance.Value;
+			float maxDistanceSqr  = (maxDistance.Value == 0)? Mathf.Infinity : maxDistance.Value * maxDistance.Value;
+			float minDistanceSqr  = (minDistance.Value == 0)? Mathf.Infinity : minDistance.Value * minDistance.Value;
 
 			ReadOnlyCollection<GameObject> objects = global::FenmeLin.MultiTag.Tags.FindGameObjectsWithTag(multiTag.Value);
 			List<GameObject> nearObjs = new List<GameObject>();
@@ -45,9 +45,9 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.UnityGameObject
 					float distance = (go.transform.position - sourcePos).sqrMagnitude;
 					// Unlike the nearest variants, the bound stays fixed, so every object in range
 					// is collected.
-					if (distance <= curMin)
+					if (distance <= maxDistanceSqr)
 					{
-						if (minDistance.Value == 0 || distance >= curMax)
+						if (minDistance.Value == 0 || distance >= minDistanceSqr)
 						{
 							nearObjs.Add(go);
 						}
