@@ -3168,18 +3168,18 @@ public class CharacterControl : MonoBehaviour {
 			if (Time.time <= ragdollingEndTime + mecanimToGetUpTransitionTime) {
 				// If we are waiting for Mecanim to kick in, all we do is adjust the hip position on the ground
 				// and match it with the ragdoll's hip
-				Vector3 ragdolledHipsPosition = ragdolledHipPosition - anim.GetBoneTransform(HumanBodyBones.Hips).position;
-				Vector3 groundFindDir = transform.position + ragdolledHipsPosition;
+				Vector3 animatedToRagdolled = ragdolledHipPosition - anim.GetBoneTransform(HumanBodyBones.Hips).position;
+				Vector3 newRootPosition = transform.position + animatedToRagdolled;
 
 				// Place the character on the highest ground below it that is not part of the character
-				RaycastHit[] hits = Physics.RaycastAll(new Ray(groundFindDir, Vector3.down));
-				groundFindDir.y = 0;
+				RaycastHit[] hits = Physics.RaycastAll(new Ray(newRootPosition, Vector3.down));
+				newRootPosition.y = 0;
 				foreach (RaycastHit hit in hits) {
 					if (!hit.transform.IsChildOf(transform)) {
-						groundFindDir.y = Mathf.Max(groundFindDir.y, hit.point.y);
+						newRootPosition.y = Mathf.Max(newRootPosition.y, hit.point.y);
 					}
 				}
-				transform.position = groundFindDir;
+				transform.position = newRootPosition;
 
 				// Rotate the character so the animated body faces the same way as the ragdolled body
 				Vector3 ragdolledDirection = ragdolledHeadPosition - ragdolledFeetPosition;
