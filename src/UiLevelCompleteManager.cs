@@ -164,7 +164,6 @@ public class UiLevelCompleteManager : MonoBehaviour {
 	}
 	
 	private IEnumerator ShowResults() {
-		int earnCash = 0;
 		int objScore = 0;
 
 		if (_highscore > 0) {
