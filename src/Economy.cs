@@ -41,7 +41,7 @@ public class Economy : MonoBehaviour {
         _diamonds = StorageUtil.GetValueInt("eco.diamonds", 10);
         _lives = StorageUtil.GetValueInt("eco.lives", 3);
         _xp = StorageUtil.GetValueInt("eco.xp", 20);
-        _xpLevel = StorageUtil.GetValueInt("eco.xplevel", 00);
+        _xpLevel = StorageUtil.GetValueInt("eco.xplevel", 0);
 
         // Timers are restored after lives are loaded so that UpdateLives judges the saved deadline
         // against the current life count.
