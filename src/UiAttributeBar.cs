@@ -62,7 +62,7 @@ public class UiAttributeBar : MonoBehaviour {
 	}
 
     IEnumerator AnimateBar() {
-        int sa = 0;
+        int segmentsSinceYield = 0;
         for (float i = _activeUnit; i < _targetUnit; i += VirtualGoodData.attributeUnit) {
             Debug.Log("i=" + i);
             // The segment index comes from _activeUnit divided by the unit size; indices beyond
@@ -76,11 +76,11 @@ public class UiAttributeBar : MonoBehaviour {
             if (_isSwitchAnim) {
                 // When switching items, the loop yields once every five segments, so the bar fills
                 // quickly.
-                if (sa == 4) {
+                if (segmentsSinceYield == 4) {
                     yield return new WaitForEndOfFrame();
-                    sa = 0;
+                    segmentsSinceYield = 0;
                 } else {
-                    sa++;
+                    segmentsSinceYield++;
                 }
             } else {
                 yield return new WaitForSeconds(0.02f);
