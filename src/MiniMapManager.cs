@@ -42,7 +42,7 @@ public class MiniMapManager : MonoBehaviour
             if (item.staticScenery)
             {
                 MiniMapSceneItem clone;
-                clone = Instantiate(item) as MiniMapSceneItem;
+                clone = Instantiate(item);
 
                 // Clones go on layer 9, which mapCamera's culling mask can select.
                 clone.gameObject.layer = 9;
