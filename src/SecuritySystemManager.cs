@@ -237,16 +237,16 @@ public class SecuritySystemManager : MonoBehaviour
         StartAlarm();
     }
 
-    public void OnSecurityLazerDetection(GameObject lh)
+    public void OnSecurityLazerDetection(GameObject lazers)
     {
         // The reason is set before StartAlarm, so it changes even when the alarm is already on.
         alarmedInfo = "DETECTED BY LASERS";
         StartAlarm();
     }
 
-    public void OnGuardDetection(GameObject lh)
+    public void OnGuardDetection(GameObject guard)
     {
-        CharacterControl cc = lh.GetComponent<CharacterControl>();
+        CharacterControl cc = guard.GetComponent<CharacterControl>();
         // Dead guards raise no alarm.
         if (cc.IsAlive())
         {
@@ -255,9 +255,9 @@ public class SecuritySystemManager : MonoBehaviour
         }
     }
 
-    public void OnGuardBodyDetection(GameObject lh)
+    public void OnGuardBodyDetection(GameObject guard)
     {
-        CharacterControl cc = lh.GetComponent<CharacterControl>();
+        CharacterControl cc = guard.GetComponent<CharacterControl>();
         if (cc.IsAlive())
         {
             alarmedInfo = "BODY FOUND";
@@ -265,9 +265,9 @@ public class SecuritySystemManager : MonoBehaviour
         }
     }
 
-    public void OnGuardSuspision(GameObject lh)
+    public void OnGuardSuspision(GameObject guard)
     {
-        CharacterControl cc = lh.GetComponent<CharacterControl>();
+        CharacterControl cc = guard.GetComponent<CharacterControl>();
         if (cc.IsAlive())
         {
             GameProgressBridge progress = FindObjectOfType<GameProgressBridge>();
